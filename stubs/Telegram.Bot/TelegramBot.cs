@@ -24,7 +24,7 @@ namespace Telegram.Bot
 
     public class TelegramBotClient : ITelegramBotClient
     {
-        private bool receiving;
+        private volatile bool receiving;
 
         public TelegramBotClient(string token)
         {
