@@ -46,7 +46,7 @@ namespace Bot1
                 case "/meme":
                         string path = GeneratePath();
                         var ufile = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                        Bot.SendPhotoAsync(message.Chat.Id, photo: new InputOnlineFile(ufile, path));
+                        Bot.SendPhotoAsync(message.Chat.Id, photo: new InputOnlineFile(ufile, path)).ContinueWith(t => ufile.Dispose());
                     break;
             }
         }
