@@ -67,7 +67,6 @@ namespace Awesome
             int number = random.Next(0, 50);
             if (!memeDictionary.ContainsKey(id))
                 memeDictionary[id] = new List<int>();
-            string path;
             while (true)
             {
                 bool isNew = true;
@@ -86,8 +85,7 @@ namespace Awesome
             if (memeDictionary[id].Count > 20)
                 memeDictionary[id].RemoveAt(0);
             Console.WriteLine("Ему высрали мем номер {0}", number);
-            path = string.Format("https://raw.githubusercontent.com/memeuser/MemeBot/main/{0}.jpg", number);
-            return path;
+            return string.Format("https://raw.githubusercontent.com/memeuser/MemeBot/main/{0}.jpg", number);
         }
     }
 }
