@@ -35,13 +35,12 @@ namespace Bot1
             }
 
             string from = message.From.FirstName + " " + message.From.LastName;
-            Console.WriteLine(String.Format("{0} высрал {1}", from , message.Text));
+            Console.WriteLine("{0} высрал {1}", from, message.Text);
             // Exact match only, so "/start@name" or trailing text is ignored.
             switch (message.Text)
             {
                 case "/start":
-                        string text = "Доброе утро, мальчишки)";
-                        Bot.SendTextMessageAsync(message.Chat.Id, text);
+                        Bot.SendTextMessageAsync(message.Chat.Id, "Доброе утро, мальчишки)");
                     break;
                 case "/meme":
                         string path = GeneratePath();
